@@ -274,7 +274,12 @@ namespace CryOfFearMonsters.Monsters
             ai.eye = eye;
             ai.creatureVoice = voice;
             ai.creatureSFX = sfx;
-            ai.enemyHP = def.Health;
+            ai.enemyHP = Plugin.Cfg.Health(def);
+            // The AI reads these when it spawns. Binding them here puts them in the file, reset by a
+            // migration, before FinishMigration writes the new version.
+            Plugin.Cfg.Damage(def);
+            Plugin.Cfg.ChaseSpeed(def);
+            Plugin.Cfg.RangedDamage(def);
             ai.creatureAnimator = null;
             // The AI addresses states by these positions, so stateNames must keep the same order
             // and length.
