@@ -25,7 +25,6 @@ namespace LethalLib.Modules
         public enum SpawnType
         {
             Default,
-            Daytime,
             Outside
         }
 

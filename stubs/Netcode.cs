@@ -56,10 +56,10 @@ namespace Unity.Netcode
             _isSpawned = true;
         }
 
-        public void Despawn(bool destroy = true)
+        public void Despawn()
         {
             _isSpawned = false;
-            if (destroy) Destroy(gameObject);
+            Destroy(gameObject);
         }
 
         public void ChangeOwnership(ulong newOwnerClientId)

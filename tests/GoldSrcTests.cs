@@ -149,6 +149,9 @@ namespace CryOfFearMonsters.Tests
             Assert.Equal(12, mesh.vertices.Length);
             // The first vertex on the child bone: 10 in to its side plus the bone's rest offset.
             World.Near(new Vector3(-10 * M, 10 * M, 5 * M), mesh.vertices[2]);
+            // UVs are texels over the texture size, T flipped as the rows are.
+            Assert.Equal(new Vector2(0.5f, 1f), mesh.uv[1]);
+            Assert.Equal(new Vector2(0f, 0.5f), mesh.uv[2]);
             Assert.All(mesh.boneWeights, b => Assert.Equal(1f, b.weight0));
             Assert.Equal(new[] { 0, 0, 1, 1, 0 }, mesh.boneWeights.Take(5).Select(b => b.boneIndex0));
             World.Near(Vector3.zero, mesh.bindposes[1].MultiplyPoint3x4(model.BindPos[1]));
@@ -200,6 +203,7 @@ namespace CryOfFearMonsters.Tests
             Assert.Null(materials[0].GetTexture("_EmissiveColorMap"));
             Assert.False(materials[1].IsKeywordEnabled("_ALPHATEST_ON"));
             Assert.Same(eye, materials[1].GetTexture("_EmissiveColorMap"));
+            Assert.Equal(0.6f, materials[1].GetColor("_EmissiveColor").g, 4);
         }
 
         // ---- J5 animation

@@ -140,12 +140,13 @@ namespace CryOfFearMonsters.Tests
             Assert.False(ai.hitbox.enabled);
             Assert.Empty(ai.creatureVoice.playedClips);
 
-            Player.transform.position = new Vector3(0f, 0f, 8f);
+            // It roams while hidden, so the player steps up to where it is now.
+            Player.transform.position = ai.transform.position + new Vector3(0f, 0f, 8f);
             Assert.Equal("Emerge,Chase", Run(ai, 1.5f));
             Assert.True(ai.body.enabled);
 
             // Beyond LurkLoseRange (16) for 4 s, then the 1 s disappear clip.
-            Player.transform.position = new Vector3(0f, 0f, 20f);
+            Player.transform.position = ai.transform.position + new Vector3(0f, 0f, 20f);
             Assert.Equal("Chase", Run(ai, 3.5f));
             Assert.Equal("Chase,Submerge,Roam", Run(ai, 2.5f));
             Assert.False(ai.body.enabled);

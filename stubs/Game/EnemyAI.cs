@@ -76,15 +76,15 @@ public class EnemyAI : NetworkBehaviour
         currentBehaviourState = enemyBehaviourStates[stateIndex];
     }
 
-    public void StartSearch(Vector3 startOfSearch, AISearchRoutine newSearch = null)
+    public void StartSearch(Vector3 startOfSearch)
     {
-        currentSearch = newSearch ?? new AISearchRoutine();
+        currentSearch = new AISearchRoutine();
         currentSearch.inProgress = true;
         currentSearch.startOfSearch = startOfSearch;
         NextSearchPoint(currentSearch);
     }
 
-    public void StopSearch(AISearchRoutine search, bool clear = true)
+    public void StopSearch(AISearchRoutine search)
     {
         search.inProgress = false;
     }
@@ -111,7 +111,7 @@ public class EnemyAI : NetworkBehaviour
         movingTowardsTargetPlayer = true;
     }
 
-    public bool PlayerIsTargetable(PlayerControllerB playerScript, bool cannotBeInShip = false, bool overrideInsideFactoryCheck = false)
+    public bool PlayerIsTargetable(PlayerControllerB playerScript)
     {
         return playerScript.isPlayerControlled && !playerScript.isPlayerDead;
     }
@@ -137,7 +137,7 @@ public class EnemyAI : NetworkBehaviour
             StartOfRound.Instance.collidersAndRoomMaskAndDefault, QueryTriggerInteraction.Ignore);
     }
 
-    public void SetEnemyStunned(bool setToStunned, float setToStunTime = 1f, PlayerControllerB setStunnedByPlayer = null)
+    public void SetEnemyStunned(bool setToStunned, float setToStunTime = 1f)
     {
         stunNormalizedTimer = setToStunned ? setToStunTime * enemyType.stunTimeMultiplier : 0f;
         if (setToStunned && enemyType.stunSFX != null) creatureSFX.PlayOneShot(enemyType.stunSFX);
@@ -151,10 +151,10 @@ public class EnemyAI : NetworkBehaviour
     {
     }
 
-    public void KillEnemyOnOwnerClient(bool overrideDestroy = false)
+    public void KillEnemyOnOwnerClient()
     {
         if (!IsOwner || isEnemyDead) return;
-        KillEnemy(overrideDestroy || enemyType.destroyOnDeath);
+        KillEnemy(enemyType.destroyOnDeath);
     }
 
     public virtual void KillEnemy(bool destroy = false)

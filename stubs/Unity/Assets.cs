@@ -17,8 +17,8 @@ namespace UnityEngine
 {
     public struct BoneWeight
     {
-        public int boneIndex0, boneIndex1, boneIndex2, boneIndex3;
-        public float weight0, weight1, weight2, weight3;
+        public int boneIndex0;
+        public float weight0;
     }
 
     public class Mesh : Object
@@ -89,15 +89,12 @@ namespace UnityEngine
 
     public enum FilterMode
     {
-        Point,
-        Bilinear,
-        Trilinear
+        Bilinear
     }
 
     public enum TextureWrapMode
     {
-        Repeat,
-        Clamp
+        Repeat
     }
 
     public class Texture : Object
@@ -124,24 +121,10 @@ namespace UnityEngine
         public void SetPixels32(Color32[] colors) => _pixels = (Color32[])colors.Clone();
         public Color32[] GetPixels32() => (Color32[])_pixels.Clone();
 
-        public Color GetPixel(int x, int y)
-        {
-            x = Wrap(x, width);
-            y = Wrap(y, height);
-            Color32 p = _pixels[y * width + x];
-            return new Color(p.r / 255f, p.g / 255f, p.b / 255f, p.a / 255f);
-        }
-
         // The pixels stay in memory even when made unreadable, so tests can still check them.
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
         {
             if (makeNoLongerReadable) isReadable = false;
-        }
-
-        private int Wrap(int i, int size)
-        {
-            if (wrapMode == TextureWrapMode.Clamp) return Math.Max(0, Math.Min(size - 1, i));
-            return ((i % size) + size) % size;
         }
     }
 
@@ -170,7 +153,6 @@ namespace UnityEngine
         }
 
         public Shader shader { get; set; }
-        public string[] shaderKeywords => _keywords.ToArray();
 
         public void SetTexture(string name, Texture value) => _textures[name] = value;
         public Texture GetTexture(string name) => _textures.TryGetValue(name, out Texture t) ? t : null;
@@ -178,9 +160,6 @@ namespace UnityEngine
         public Color GetColor(string name) => _colors.TryGetValue(name, out Color c) ? c : default;
         public void SetFloat(string name, float value) => _floats[name] = value;
         public float GetFloat(string name) => _floats.TryGetValue(name, out float f) ? f : 0f;
-
-        public bool HasProperty(string name)
-            => _textures.ContainsKey(name) || _colors.ContainsKey(name) || _floats.ContainsKey(name);
 
         public void EnableKeyword(string keyword)
         {
@@ -206,14 +185,5 @@ namespace UnityEngine
 
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
             => new AnimationCurve(timeStart, timeEnd, value, value);
-
-        // Hermite between the two keys with zero tangents, held flat outside them.
-        public float Evaluate(float time)
-        {
-            if (time <= _timeStart || _timeEnd <= _timeStart) return _valueStart;
-            if (time >= _timeEnd) return _valueEnd;
-            float t = (time - _timeStart) / (_timeEnd - _timeStart);
-            return _valueStart + (_valueEnd - _valueStart) * t * t * (3f - 2f * t);
-        }
     }
 }

@@ -5,9 +5,7 @@ namespace UnityEngine
 {
     public enum AudioRolloffMode
     {
-        Logarithmic,
-        Linear,
-        Custom
+        Linear
     }
 
     public class AudioClip : Object
@@ -17,7 +15,6 @@ namespace UnityEngine
         public int samples { get; private set; }
         public int channels { get; private set; }
         public int frequency { get; private set; }
-        public float length => (float)samples / frequency;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
@@ -55,7 +52,6 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
         public AudioRolloffMode rolloffMode { get; set; }

@@ -55,8 +55,6 @@ namespace UnityEngine
             }
         }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, Quaternion.identity);
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)Clone(original, position, rotation);
 
@@ -182,8 +180,6 @@ namespace UnityEngine
             return default;
         }
 
-        public Component GetComponent(Type type) => _components.Find(type.IsInstanceOfType);
-
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             var all = GetComponentsInChildren<T>(includeInactive);
@@ -235,7 +231,6 @@ namespace UnityEngine
         public Transform transform => _gameObject.transform;
 
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
 
         public T GetComponentInParent<T>(bool includeInactive = false)
         {
@@ -299,14 +294,6 @@ namespace UnityEngine
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
 
-        public Transform parent
-        {
-            get => _parent;
-            set => SetParent(value);
-        }
-
-        public int childCount => _children.Count;
-        public Transform GetChild(int index) => _children[index];
         public Transform Find(string n) => _children.Find(c => c.name == n);
 
         public void SetParent(Transform parent, bool worldPositionStays = true)
@@ -352,18 +339,9 @@ namespace UnityEngine
 
         public Vector3 lossyScale => _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
         public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 TransformPoint(Vector3 point) => localToWorldMatrix.MultiplyPoint3x4(point);
         public Vector3 InverseTransformPoint(Vector3 point) => worldToLocalMatrix.MultiplyPoint3x4(point);
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-
-        public void LookAt(Vector3 worldPosition)
-        {
-            var direction = worldPosition - position;
-            if (direction != Vector3.zero) rotation = Quaternion.LookRotation(direction);
-        }
     }
 
     public static class Time

@@ -3,7 +3,6 @@
 // System.Numerics does the heavy lifting; its matrices are the transpose of ours (row vectors).
 using System;
 using System.Globalization;
-using System.Runtime.InteropServices;
 using N = System.Numerics;
 
 namespace UnityEngine
@@ -38,11 +37,8 @@ namespace UnityEngine
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
         public static Vector3 one => new Vector3(1f, 1f, 1f);
         public static Vector3 up => new Vector3(0f, 1f, 0f);
-        public static Vector3 down => new Vector3(0f, -1f, 0f);
         public static Vector3 forward => new Vector3(0f, 0f, 1f);
         public static Vector3 back => new Vector3(0f, 0f, -1f);
-        public static Vector3 right => new Vector3(1f, 0f, 0f);
-        public static Vector3 left => new Vector3(-1f, 0f, 0f);
 
         public float sqrMagnitude => x * x + y * y + z * z;
         public float magnitude => (float)Math.Sqrt(sqrMagnitude);
@@ -74,14 +70,6 @@ namespace UnityEngine
 
         public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) => a + (b - a) * t;
 
-        public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-        {
-            Vector3 diff = target - current;
-            float dist = diff.magnitude;
-            if (dist == 0f || (maxDistanceDelta >= 0f && dist <= maxDistanceDelta)) return target;
-            return current + diff / dist * maxDistanceDelta;
-        }
-
         public static Vector3 Min(Vector3 a, Vector3 b)
             => new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
 
@@ -92,9 +80,7 @@ namespace UnityEngine
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-        public static Vector3 operator *(float d, Vector3 a) => a * d;
         public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
 
         // Like Unity: equal when closer than 1e-5.
@@ -133,36 +119,6 @@ namespace UnityEngine
         // Rotates z degrees about z, then x about x, then y about y.
         public static Quaternion Euler(float x, float y, float z)
             => From(N.Quaternion.CreateFromYawPitchRoll(y * Mathf.Deg2Rad, x * Mathf.Deg2Rad, z * Mathf.Deg2Rad));
-
-        // Angles in [0, 360) that Euler turns back into this rotation.
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                // Read from the rotation matrix R = Ry * Rx * Rz.
-                Vector3 ax = this * Vector3.right, ay = this * Vector3.up, az = this * Vector3.forward;
-                float cx = (float)Math.Sqrt(az.x * az.x + az.z * az.z);
-                float ex = (float)Math.Atan2(-az.y, cx), ey, ez;
-                if (cx > 1e-4f)
-                {
-                    ey = (float)Math.Atan2(az.x, az.z);
-                    ez = (float)Math.Atan2(ax.y, ay.y);
-                }
-                else
-                {
-                    ey = (float)Math.Atan2(-ax.z, ax.x);
-                    ez = 0f;
-                }
-                return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
-            }
-        }
-
-        private static float Wrap(float degrees)
-        {
-            float d = degrees % 360f;
-            if (d < 0f) d += 360f;
-            return d >= 360f ? 0f : d;
-        }
 
         // The rotation that turns +z to forward and keeps +y as close to up as it can.
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
@@ -220,11 +176,6 @@ namespace UnityEngine
             _m = m;
         }
 
-        public static Matrix4x4 identity => new Matrix4x4(N.Matrix4x4.Identity);
-
-        public float this[int row, int column]
-            => MemoryMarshal.CreateReadOnlySpan(ref _m.M11, 16)[column * 4 + row];
-
         // Translation * Rotation * Scale.
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
             => new Matrix4x4(N.Matrix4x4.CreateScale(s.ToNumerics())
@@ -238,12 +189,6 @@ namespace UnityEngine
                 N.Matrix4x4.Invert(_m, out N.Matrix4x4 inv);
                 return new Matrix4x4(inv);
             }
-        }
-
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            N.Vector4 r = N.Vector4.Transform(new N.Vector4(p.ToNumerics(), 1f), _m);
-            return new Vector3(r.X, r.Y, r.Z) / r.W;
         }
 
         public Vector3 MultiplyPoint3x4(Vector3 p) => Vector3.From(N.Vector3.Transform(p.ToNumerics(), _m));
@@ -268,25 +213,15 @@ namespace UnityEngine
         public Vector3 center
         {
             get => _center;
-            set => _center = value;
         }
 
         public Vector3 size
         {
             get => _extents * 2f;
-            set => _extents = value * 0.5f;
         }
 
-        public Vector3 extents => _extents;
         public Vector3 min => _center - _extents;
         public Vector3 max => _center + _extents;
-
-        public void Encapsulate(Vector3 point)
-        {
-            Vector3 lo = Vector3.Min(min, point), hi = Vector3.Max(max, point);
-            _center = (lo + hi) * 0.5f;
-            _extents = (hi - lo) * 0.5f;
-        }
     }
 
     public struct Color
@@ -305,8 +240,6 @@ namespace UnityEngine
         }
 
         public static Color white => new Color(1f, 1f, 1f, 1f);
-        public static Color black => new Color(0f, 0f, 0f, 1f);
-        public static Color clear => new Color(0f, 0f, 0f, 0f);
 
         public static Color operator *(Color c, float d) => new Color(c.r * d, c.g * d, c.b * d, c.a * d);
     }
@@ -335,7 +268,6 @@ namespace UnityEngine
 
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
-        public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static float Exp(float f) => (float)Math.Exp(f);
         public static float Abs(float f) => Math.Abs(f);
         public static float Min(float a, float b) => a < b ? a : b;
@@ -359,9 +291,6 @@ namespace UnityEngine
 
         // Halves go to the even neighbour, as Math.Round does.
         public static int RoundToInt(float f) => (int)Math.Round(f);
-
-        public static bool Approximately(float a, float b)
-            => Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
     }
 
     public static class Random

@@ -4,7 +4,6 @@ namespace UnityEngine.AI
 {
     public enum ObstacleAvoidanceType
     {
-        NoObstacleAvoidance,
         LowQualityObstacleAvoidance
     }
 
@@ -24,7 +23,6 @@ namespace UnityEngine.AI
         public Vector3 destination { get; private set; }
         public bool isOnNavMesh => enabled && gameObject.activeInHierarchy;
         public Vector3 velocity { get; set; }
-        public float remainingDistance => _hasPath ? Flat(destination - transform.position).magnitude : 0f;
 
         public Vector3 desiredVelocity
         {
@@ -41,14 +39,6 @@ namespace UnityEngine.AI
             if (!isOnNavMesh) return false;
             destination = target;
             _hasPath = true;
-            return true;
-        }
-
-        public bool Warp(Vector3 newPosition)
-        {
-            transform.position = newPosition;
-            _hasPath = false;
-            velocity = Vector3.zero;
             return true;
         }
 

@@ -17,7 +17,7 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; }
+        public Vector3 center { get; }
         public Vector3 size { get; set; } = Vector3.one;
 
         // Slab test in the box's local space, where the segment keeps its parameter from 0 to 1.

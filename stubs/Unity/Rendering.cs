@@ -3,10 +3,7 @@ namespace UnityEngine
 {
     public enum SkinQuality
     {
-        Auto = 0,
-        Bone1 = 1,
-        Bone2 = 2,
-        Bone4 = 4
+        Bone1 = 1
     }
 
     public class Renderer : Component
