@@ -97,41 +97,21 @@ namespace BepInEx.Logging
 
 namespace BepInEx.Configuration
 {
-    public sealed class ConfigDefinition
-    {
-        public ConfigDefinition(string section, string key)
-        {
-            Section = section;
-            Key = key;
-        }
-
-        public string Section { get; }
-        public string Key { get; }
-    }
-
-    public sealed class ConfigDescription
-    {
-        public ConfigDescription(string description)
-        {
-            Description = description;
-        }
-
-        public string Description { get; }
-    }
-
     public abstract class ConfigEntryBase
     {
-        protected ConfigEntryBase(ConfigFile file, ConfigDefinition definition, object defaultValue, ConfigDescription description)
+        protected ConfigEntryBase(ConfigFile file, string section, string key, object defaultValue, string description)
         {
             ConfigFile = file;
-            Definition = definition;
+            Section = section;
+            Key = key;
             DefaultValue = defaultValue;
             Description = description;
         }
 
         public ConfigFile ConfigFile { get; }
-        public ConfigDefinition Definition { get; }
-        public ConfigDescription Description { get; }
+        public string Section { get; }
+        public string Key { get; }
+        public string Description { get; }
         public object DefaultValue { get; }
 
         public abstract string GetSerializedValue();
@@ -141,8 +121,8 @@ namespace BepInEx.Configuration
     {
         private T _value;
 
-        internal ConfigEntry(ConfigFile file, ConfigDefinition definition, T value, T defaultValue, ConfigDescription description)
-            : base(file, definition, defaultValue, description)
+        internal ConfigEntry(ConfigFile file, string section, string key, T value, T defaultValue, string description)
+            : base(file, section, key, defaultValue, description)
         {
             _value = value;
         }
@@ -180,7 +160,7 @@ namespace BepInEx.Configuration
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
-            var existing = _entries.FirstOrDefault(e => e.Definition.Section == section && e.Definition.Key == key);
+            var existing = _entries.FirstOrDefault(e => e.Section == section && e.Key == key);
             if (existing != null)
                 return (ConfigEntry<T>)existing;
 
@@ -198,7 +178,7 @@ namespace BepInEx.Configuration
                 _orphans.RemoveAt(i);
             }
 
-            var entry = new ConfigEntry<T>(this, new ConfigDefinition(section, key), value, defaultValue, new ConfigDescription(description));
+            var entry = new ConfigEntry<T>(this, section, key, value, defaultValue, description);
             _entries.Add(entry);
             Save();
             return entry;
@@ -207,15 +187,15 @@ namespace BepInEx.Configuration
         public void Save()
         {
             var w = new StringWriter { NewLine = "\n" };
-            var sections = _entries.Select(e => e.Definition.Section).Concat(_orphans.Select(o => o.Section)).Distinct();
+            var sections = _entries.Select(e => e.Section).Concat(_orphans.Select(o => o.Section)).Distinct();
             foreach (var section in sections)
             {
                 w.WriteLine("[" + section + "]");
-                foreach (var e in _entries.Where(e => e.Definition.Section == section))
+                foreach (var e in _entries.Where(e => e.Section == section))
                 {
                     w.WriteLine();
-                    w.WriteLine("## " + e.Description.Description);
-                    w.WriteLine(e.Definition.Key + " = " + e.GetSerializedValue());
+                    w.WriteLine("## " + e.Description);
+                    w.WriteLine(e.Key + " = " + e.GetSerializedValue());
                 }
                 foreach (var o in _orphans.Where(o => o.Section == section))
                 {
