@@ -55,26 +55,18 @@ namespace UnityEngine
             }
         }
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)Clone(original, position, rotation);
-
-        private static Object Clone(Object original, Vector3? position, Quaternion rotation)
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            var source = original as GameObject ?? (original as Component)?.gameObject;
-            if (source is null) return (Object)original.MemberwiseClone();
-
+            var source = original as GameObject ?? (original as Component).gameObject;
             var map = new Dictionary<Object, Object>();
             var pairs = new List<(Component from, Component to)>();
             var root = CopyTree(source, null, map, pairs);
             foreach (var (from, to) in pairs)
                 CopyFields(from, to, map);
-            if (position.HasValue)
-            {
-                root.transform.localPosition = position.Value;
-                root.transform.localRotation = rotation;
-            }
+            root.transform.localPosition = position;
+            root.transform.localRotation = rotation;
             if (root.activeInHierarchy) root.AwakeTree();
-            return map[original];
+            return (T)map[original];
         }
 
         private static GameObject CopyTree(GameObject source, Transform parent, Dictionary<Object, Object> map,
@@ -348,7 +340,6 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static int frameCount { get; internal set; }
     }
 
     // Ours: the host and the tests drive frames with it.
@@ -358,7 +349,6 @@ namespace UnityEngine
         {
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
-            Time.frameCount++;
 
             var behaviours = new List<Behaviour>();
             foreach (var go in GameObject.Live)
@@ -384,7 +374,6 @@ namespace UnityEngine
                 Object.Destroy(go);
             Time.time = 0f;
             Time.deltaTime = 0f;
-            Time.frameCount = 0;
         }
     }
 
