@@ -79,7 +79,7 @@ namespace CryOfFearMonsters.Monsters
         public string MoveEventSound;
         public string LoopSound;
     }
-  internal static class MonsterFactory
+    internal static class MonsterFactory
     {
         private const int LayerEnemies = 19;
         private const int LayerScanNode = 22;
@@ -283,7 +283,7 @@ namespace CryOfFearMonsters.Monsters
             ai.creatureAnimator = null;
             // The AI addresses states by these positions, so stateNames must keep the same order
             // and length.
-            var states = new EnemyBehaviourState[6]; // indices: 0 roam, 1 chase, 2 melee, 3 ranged, 4 emerge, 5 submerge
+            var states = new EnemyBehaviourState[CoFMonsterAI.StateCount]; // indices: 0 roam, 1 chase, 2 melee, 3 ranged, 4 emerge, 5 submerge
             string[] stateNames = { "Roam", "Chase", "Melee", "Ranged", "Emerge", "Submerge" };
             for (int i = 0; i < states.Length; i++)
                 states[i] = new EnemyBehaviourState { name = stateNames[i] };
