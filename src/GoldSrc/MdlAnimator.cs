@@ -94,9 +94,7 @@ namespace CryOfFearMonsters.GoldSrc
 
             int bc = Model.BoneCount;
             float blend = _prev != null ? Mathf.Clamp01(_fade / _fadeDuration) : 1f;
-            float ta;
-            int a, b;
-            Sample(_cur, _curTime, _curLoop, out a, out b, out ta);
+            Sample(_cur, _curTime, _curLoop, out int a, out int b, out float ta);
             int pa = 0, pb = 0;
             float pt = 0f;
             if (_prev != null) Sample(_prev, _prevTime, _prevLoop, out pa, out pb, out pt);

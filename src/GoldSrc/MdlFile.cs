@@ -216,7 +216,7 @@ namespace CryOfFearMonsters.GoldSrc
                 if (countS == 0) break;
                 bool fanMode = countS < 0;
                 int count = Math.Abs(countS);
-                if ((long)o + (long)count * 8 > Data.Length) break;
+                if ((long)o + count * 8 > Data.Length) break;
                 fan.Clear();
                 for (int i = 0; i < count; i++)
                 {

@@ -222,7 +222,7 @@ namespace CryOfFearMonsters.GoldSrc
         // ------------------------------------------------------------------
         // Mesh assembly: per bodypart choose one submodel, merge non-empty
         // parts into one Mesh with per-texture submeshes and rigid bone weights.
-        public List<int> ModelChoices(int bodyPart, System.Func<string, bool> filter = null)
+        public List<int> ModelChoices(int bodyPart, Func<string, bool> filter = null)
         {
             var result = new List<int>();
             MdlFile.BodyPart bp = File.BodyParts[bodyPart];
