@@ -296,7 +296,7 @@ namespace CryOfFearMonsters.Monsters
                         // Roaming lurkers ignore sight and react only to players within
                         // LurkTriggerRange.
                         var sprung = ClosestTargetablePlayer(_def.LurkTriggerRange);
-                        if (sprung != null) { BeginEmerge(sprung); break; }
+                        if (sprung != null) BeginEmerge(sprung);
                         break;
                     }
 
@@ -636,11 +636,10 @@ namespace CryOfFearMonsters.Monsters
             foreach (var tr in mdl.bones)
             {
                 if (tr == null) continue;
-                // Bounds are gathered in the capsule's local space. The round trip back to world
-                // space only serves the height test against the root.
+                // Bounds are gathered in the capsule's local space, and the height test against the
+                // root uses the bone's world position.
                 var p = t.InverseTransformPoint(tr.position);
-                var world = t.TransformPoint(p);
-                if (world.y - transform.position.y < floor) continue;
+                if (tr.position.y - transform.position.y < floor) continue;
                 min = Vector3.Min(min, p);
                 max = Vector3.Max(max, p);
                 count++;
